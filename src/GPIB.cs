@@ -30,6 +30,10 @@ namespace GpibIO
         private static readonly NLog.Logger logger = NLog.LogManager.GetCurrentClassLogger();
         List<string> gpibResource = new List<string>();
         static IMessageBasedSession mbSession;
+        /// <summary>
+        /// 上晶时读取的wafer参数
+        /// </summary>
+        public WaferParameter waferParameter;
         public Gpib()
         {
         }
@@ -103,8 +107,6 @@ namespace GpibIO
 
                         //数据读取并参数结构体压缩
                         string parameter = mb.RawIO.ReadString(); 
-                        // Only the Substring results are stored; write_data is a local and is
-                        // dropped when the case ends.
                         WaferParameter write_data;
                         write_data.Wafer_name = parameter.Substring(0, 20);
                         write_data.Wafer_Size = parameter.Substring(20, 1);
@@ -122,6 +124,7 @@ namespace GpibIO
                         write_data.Multi_testing_Mode = parameter.Substring(64, 1);
                         write_data.Multi_testing_Location = parameter.Substring(65, 2);
                         write_data.Multi_testing_Multiple_die = parameter.Substring(67, 1);
+                        waferParameter = write_data;
 
                         //获取on wafer信息
                         byte[] send_buf_a = P12_CMD.Func_cmd("On wafer information");
@@ -380,6 +383,7 @@ namespace GpibIO
             }
             send_bin.Add(0x0D);
             send_bin.Add(0x0A);
+            Send(send_bin.ToArray());
         }
         /// <summary>
         /// Gpib 空对象释放

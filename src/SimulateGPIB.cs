@@ -84,6 +84,7 @@ namespace GpibIO
         /// </summary>
         public override void ConnectOnSever()
         {
+            new Thread(FlowStart).Start();
         }
         public override void ConnectIO()
         {
@@ -106,6 +107,7 @@ namespace GpibIO
         /// </summary>
         public override void DisConnectIO()
         {
+            iostatus = Common.IxvotorIO.IOstatus.Succeeded;//close信号
         }
         /// <summary>
         /// 设置并下发分bin
