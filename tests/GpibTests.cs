@@ -44,8 +44,9 @@ public class GpibTests
     [Fact]
     public void Connect_opens_the_first_instrument_found_and_not_others()
     {
-        new Gpib().ConnectOnSever();
-        new Gpib().ConnectIO();
+        var idle = new Gpib();
+        idle.ConnectIO();
+        idle.ConnectOnSever();
         Assert.Null(Gpib.MbSession);
 
         ResourceManager.Bus["ASRL1::INSTR"] = new MessageBasedSession();
