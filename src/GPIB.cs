@@ -390,7 +390,11 @@ namespace GpibIO
         /// </summary>
         public override void Dispose()
         {
-            mbSession.Dispose();
+            // Only a driver that opened the session (its status has left connected) closes it.
+            if (iostatus != Common.IxvotorIO.IOstatus.connected)
+            {
+                mbSession.Dispose();
+            }
             GC.Collect();
         }
         public override void Send(object senddata)

@@ -119,10 +119,15 @@ public class GpibTests
     [Fact]
     public void Send_writes_raw_bytes_and_Dispose_closes_the_session()
     {
+        var idle = new Gpib();
+        idle.Dispose();
         var gpib = Connect();
         gpib.Send(new byte[] { 0x54, 0x0D, 0x0A });
         Assert.Equal("T\r\n", Received(0));
 
+        // A driver that found no instrument has no session of its own to close.
+        idle.Dispose();
+        gpib.Send(new byte[] { 0x54 });
         gpib.Dispose();
         Assert.Throws<ObjectDisposedException>(() => gpib.Send(new byte[] { 0x54 }));
     }
