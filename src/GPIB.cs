@@ -49,10 +49,10 @@ namespace GpibIO
             {
                 // The ResourceManager is disposed when this method returns, but the opened session
                 // is kept in the static field and stays in use.
-                using var gpibsession = new ResourceManager();
+                using var resourceManager = new ResourceManager();
                 // Only the first resource found by FindIO is opened. mbSession is static, so every
                 // Gpib instance shares this one session.
-                mbSession = (MessageBasedSession)gpibsession.Open(gpibResource[0]);
+                mbSession = (MessageBasedSession)resourceManager.Open(gpibResource[0]);
                 mbSession.SynchronizeCallbacks = true;                 //创建轻量级共享会话sultenable异常捕获
                 // Every RawIO read below throws if the prober does not answer within 3 s.
                 mbSession.TimeoutMilliseconds = 3000;                  //超时时间3秒；
@@ -258,9 +258,9 @@ namespace GpibIO
         {
             try
             {
-                using var gpibsession = new ResourceManager();
+                using (var resourceManager = new ResourceManager())
                 {
-                    foreach (string resource in gpibsession.Find("(GPIB|TCPIP|USB)?*INSTR"))
+                    foreach (string resource in resourceManager.Find("(GPIB|TCPIP|USB)?*INSTR"))
                     {
                         gpibResource.Add(resource);
                     }
