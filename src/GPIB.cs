@@ -203,7 +203,7 @@ namespace GpibIO
             int[] _array_site = new int[count];
             for (int n = 0; n < receive.Length-2; n++)
             {
-                int x = Convert.ToInt32(receive[n]);
+                int x = receive[n];
                 //复制状态
                 for (int j = 0; j < 4; j++)
                 {
@@ -310,8 +310,7 @@ namespace GpibIO
         /// </summary>
         public override void SetBin(List<int> list_bin,int mode_flag)
         {
-            int totalbin = 0;
-            totalbin = list_bin.Count;
+            int totalbin = list_bin.Count;
             List<int> listbit = new List<int>();
             List<int> list_head = new List<int>();
             List<byte> send_bin = new List<byte>();
@@ -415,8 +414,7 @@ namespace GpibIO
         public static byte[] Func_cmd(string str_flag)
         {
             // Any unmatched name returns the bytes of "*IDN?" with no CR LF.
-            string str_cmd = "*IDN?";
-            byte[] flag = System.Text.Encoding.ASCII.GetBytes(str_cmd);
+            byte[] flag = System.Text.Encoding.ASCII.GetBytes("*IDN?");
             switch (str_flag)
             {
                 case "On wafer information":

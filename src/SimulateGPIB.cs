@@ -37,7 +37,7 @@ namespace GpibIO
             int[] _array_site = new int[count];
             for (int n = 0; n < receive.Length - 2; n++)
             {
-                int x = Convert.ToInt32(receive[n]);
+                int x = receive[n];
                 //复制状态
                 for (int j = 0; j < 4; j++)
                 {
@@ -116,8 +116,7 @@ namespace GpibIO
         {
             // This builds the same frame as the real driver so the encoding is exercised, but
             // nothing is sent.
-            int totalbin = 0;
-            totalbin = list_bin.Count;
+            int totalbin = list_bin.Count;
             List<int> listbit = new List<int>();
             List<int> list_head = new List<int>();
             List<byte> send_bin = new List<byte>();
