@@ -102,8 +102,7 @@ namespace GpibIO
                     // timeout and throws.
                     case (byte)'F':
                         //接收参数请求
-                        byte[] send_buf_h = P12_CMD.Func_cmd("Wafer Parameter Request");
-                        Send(send_buf_h);
+                        Send(P12_CMD.Func_cmd("Wafer Parameter Request"));
 
                         //数据读取并参数结构体压缩
                         string parameter = mb.RawIO.ReadString(); 
@@ -127,8 +126,7 @@ namespace GpibIO
                         waferParameter = write_data;
 
                         //获取on wafer信息
-                        byte[] send_buf_a = P12_CMD.Func_cmd("On wafer information");
-                        Send(send_buf_a);
+                        Send(P12_CMD.Func_cmd("On wafer information"));
                         // The raw Read keeps the trailing two bytes, which GetOnwaferSite leaves
                         // undecoded.
                         byte[] receive_wafer_bit = mb.RawIO.Read();
@@ -137,30 +135,24 @@ namespace GpibIO
                         HandleOnWeferMsg(OnWafer);
 
                         //发送坐标请求命令
-                        byte[] send_buf_m = P12_CMD.Func_cmd("Current XY Coordinates");
-                        Send(send_buf_m);
+                        Send(P12_CMD.Func_cmd("Current XY Coordinates"));
                         string xyCoordinate = mb.RawIO.ReadString();
                         HandleCoordinateMsg(xyCoordinate);
                         //上晶准备完成
                         runFlow();
                         break;
                     case (byte)'Y':
-                        byte[] an = P12_CMD.Func_cmd("Pass Input");
-                        Send(an);
+                        Send(P12_CMD.Func_cmd("Pass Input"));
                         break;
                     // This is the same sequence as 'F' without the wafer parameter request.
                     case (byte)'G':                     //wafer 准备
-                        byte[] send_buf_b = P12_CMD.Func_cmd("On wafer information");
-                        Send(send_buf_b);
+                        Send(P12_CMD.Func_cmd("On wafer information"));
 
-                        byte[] receive_buf_b = mb.RawIO.Read();
-                        OnWafer=GetOnwaferSite(receive_buf_b);
+                        OnWafer=GetOnwaferSite(mb.RawIO.Read());
                         HandleOnWeferMsg(OnWafer);
                         //发送坐标请求命令
-                        byte[] send_bufc = P12_CMD.Func_cmd("Current XY Coordinates");
-                        Send(send_bufc);
-                        var receive_pc_messagecc = mb.RawIO.ReadString();
-                        HandleCoordinateMsg(receive_pc_messagecc);
+                        Send(P12_CMD.Func_cmd("Current XY Coordinates"));
+                        HandleCoordinateMsg(mb.RawIO.ReadString());
                         //上晶准备完成
                         runFlow();
                         break;
@@ -168,8 +160,7 @@ namespace GpibIO
                     // leaves the unload command issued.
                     case (byte)'K':
                         //wafer  unload
-                        byte[] send_buf_U = P12_CMD.Func_cmd("Unload Wafer");
-                        Send(send_buf_U);
+                        Send(P12_CMD.Func_cmd("Unload Wafer"));
                         saveLog();
                         saveSummary();
                         break;
