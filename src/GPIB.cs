@@ -132,7 +132,7 @@ namespace GpibIO
                         byte[] receive_wafer_bit = mb.RawIO.Read();
                         //接受并解析on wafer message
                         OnWafer = GetOnwaferSite(receive_wafer_bit);
-                        HandleOnWeferMsg(OnWafer);
+                        HandleOnWaferMsg(OnWafer);
 
                         //发送坐标请求命令
                         Send(P12_CMD.Func_cmd("Current XY Coordinates"));
@@ -149,7 +149,7 @@ namespace GpibIO
                         Send(P12_CMD.Func_cmd("On wafer information"));
 
                         OnWafer=GetOnwaferSite(mb.RawIO.Read());
-                        HandleOnWeferMsg(OnWafer);
+                        HandleOnWaferMsg(OnWafer);
                         //发送坐标请求命令
                         Send(P12_CMD.Func_cmd("Current XY Coordinates"));
                         HandleCoordinateMsg(mb.RawIO.ReadString());
@@ -221,7 +221,7 @@ namespace GpibIO
         /// <summary>
         /// 检测On wafer信息
         /// </summary>
-        private void HandleOnWeferMsg(int[] onWaferMsg)
+        private void HandleOnWaferMsg(int[] onWaferMsg)
         {
             // The results are appended to logString as lines "Site:00 1", "Site:01 0" and so on;
             // the index is padded to two digits.

@@ -24,7 +24,7 @@ namespace GpibIO
             byte[] receive_wafer_bit = new byte[] { 0xff, 0xff, 0xff, 0xff, 0xff, 0xff };
             //接受并解析on wafer message
             OnWafer = GetOnwaferSite(receive_wafer_bit);
-            HandleOnWeferMsg(OnWafer);
+            HandleOnWaferMsg(OnWafer);
         }
         /// <summary>
         /// 获取wafer是否已点亮
@@ -64,7 +64,7 @@ namespace GpibIO
         /// <summary>
         /// 检测On wafer信息
         /// </summary>
-        private void HandleOnWeferMsg(int[] onWaferMsg)
+        private void HandleOnWaferMsg(int[] onWaferMsg)
         {
             for (int i = 0; i < onWaferMsg.Length; i++)
             {
